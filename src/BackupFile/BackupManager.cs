@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.IO.Compression;
 
 namespace BackupFile
 {
@@ -105,7 +106,7 @@ namespace BackupFile
 
     class Program
     {
-        static void Mains(string[] args)
+        static void Main(string[] args)
         {
             // Configuration errors and backup errors alike end here with exit code 1.
             try
