@@ -16,7 +16,7 @@ namespace BackupFile
         public AppConfig()
         {
             BackupPath = System.Configuration.ConfigurationManager.AppSettings["backupPath"];
-            ApplicationPath = System.Configuration.ConfigurationManager.AppSettings["application_path"];
+            ApplicationPath = System.Configuration.ConfigurationManager.AppSettings["applicationPath"];
 
             if (string.IsNullOrEmpty(BackupPath) || string.IsNullOrEmpty(ApplicationPath))
             {
@@ -60,6 +60,8 @@ namespace BackupFile
             else if (Directory.Exists(sourcePath))
             {
                 Console.WriteLine($"Compressing folder: {target}");
+                // Replaces an archive of the same name from an earlier run for this ticket.
+                File.Delete(destPath);
                 System.IO.Compression.ZipFile.CreateFromDirectory(sourcePath, destPath);
             }
             else

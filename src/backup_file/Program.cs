@@ -88,12 +88,12 @@ namespace backup_file
             //Get values from configuration file
             var settings = ConfigurationManager.GetSection("settings") as System.Collections.Specialized.NameValueCollection;
             // Read from the custom "settings" section, not from appSettings.
-            var backupPath = settings["backupPath"];
-            var appPath = settings["applicationPath"];
+            var backupPath = settings?["backupPath"];
+            var appPath = settings?["applicationPath"];
             var SourceFiles = ConfigurationManager.GetSection("SourceFiles") as System.Collections.Specialized.NameValueCollection;
             // Keys name the entry folders, and values are paths relative to applicationPath. A key
             // listed twice yields its values joined by commas.
-            Dictionary<string, string> sourceTargets = SourceFiles.AllKeys.ToDictionary(k => k, k => SourceFiles[k]);
+            Dictionary<string, string> sourceTargets = SourceFiles?.AllKeys.ToDictionary(k => k, k => SourceFiles[k]);
             if (string.IsNullOrEmpty(backupPath) || string.IsNullOrEmpty(appPath))
             {
                 Console.WriteLine("The required variables are not set, please set backupPath and applicationPath in the app.config file ");

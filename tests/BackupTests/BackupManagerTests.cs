@@ -9,7 +9,7 @@ namespace BackupTests
         static string Config(string backupPath, string applicationPath)
         {
             return $"<configuration><appSettings><add key=\"backupPath\" value=\"{backupPath}\" />"
-                + $"<add key=\"application_path\" value=\"{applicationPath}\" /></appSettings></configuration>";
+                + $"<add key=\"applicationPath\" value=\"{applicationPath}\" /></appSettings></configuration>";
         }
 
         [Fact]
@@ -29,6 +29,25 @@ namespace BackupTests
                 string ticketFolder = Path.Combine(run.BackupPath, "5678");
                 Assert.Equal(new[] { "a.dll", "sub/c.txt" }, ProgramRun.Entries(Path.Combine(ticketFolder, "api-gw.zip")));
                 Assert.Equal(new[] { "e5.exe" }, ProgramRun.Entries(Path.Combine(ticketFolder, "e5.exe.zip")));
+            }
+        }
+
+        [Fact]
+        public void ASecondRunForTheSameTicketReplacesTheArchives()
+        {
+            using (var run = new ProgramRun())
+            {
+                Directory.CreateDirectory(Path.Combine(run.AppPath, "api-gw"));
+                File.WriteAllText(Path.Combine(run.AppPath, "api-gw", "a.dll"), "a");
+                File.WriteAllText(Path.Combine(run.AppPath, "e5.exe"), "e5");
+                run.Run("BackupFile", Config(run.BackupPath, run.AppPath), "5678");
+                File.WriteAllText(Path.Combine(run.AppPath, "api-gw", "b.dll"), "b");
+
+                var (output, exitCode) = run.Run("BackupFile", Config(run.BackupPath, run.AppPath), "5678");
+
+                Assert.Equal(0, exitCode);
+                Assert.Contains("Compressing file: e5.exe", output);
+                Assert.Equal(new[] { "a.dll", "b.dll" }, ProgramRun.Entries(Path.Combine(run.BackupPath, "5678", "api-gw.zip")));
             }
         }
 
