@@ -51,7 +51,7 @@ namespace BackupFile
                 // FileMode.Create replaces any archive with the same name from an earlier run for
                 // this ticket.
                 using (var fs = new FileStream(destPath, FileMode.Create))
-                using (var archive = new System.IO.Compression.ZipArchive(fs, System.IO.Compression.ZipArchiveMode.Create))
+                using (var archive = new ZipArchive(fs, ZipArchiveMode.Create))
                 {
                     // The entry is stored at the archive root under the file's own name.
                     archive.CreateEntryFromFile(sourcePath, Path.GetFileName(sourcePath));
@@ -62,7 +62,7 @@ namespace BackupFile
                 Console.WriteLine($"Compressing folder: {target}");
                 // Replaces an archive of the same name from an earlier run for this ticket.
                 File.Delete(destPath);
-                System.IO.Compression.ZipFile.CreateFromDirectory(sourcePath, destPath);
+                ZipFile.CreateFromDirectory(sourcePath, destPath);
             }
             else
             {
