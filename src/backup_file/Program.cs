@@ -47,10 +47,10 @@ namespace backup_file
                                 foreach (FileInfo file in folderInfo.GetFiles("*"))
                                     archive.CreateEntryFromFile(file.FullName, item.Key + "/" + file.Name);
                             }
-                            catch (Exception dir)
+                            catch (Exception ex)
                             {
                                 Console.WriteLine("Compression not possible for " + item.Key);
-                                Console.WriteLine(dir.Message);
+                                Console.WriteLine(ex.Message);
                             }
                         }
                         else //if it's a file we get will compress it
@@ -61,10 +61,10 @@ namespace backup_file
                             {
                                 archive.CreateEntryFromFile(file.FullName, file.Name);
                             }
-                            catch (Exception f)
+                            catch (Exception ex)
                             {
                                 Console.WriteLine("Compression not possible for " + item.Key);
-                                Console.WriteLine(f.Message);
+                                Console.WriteLine(ex.Message);
                             }
                         }
                     }
